@@ -43,10 +43,10 @@ namespace MicroDisplaySettings
         {
             try
             {
-                string lang = MicroDisplaySettings.Properties.Settings.Default.Lang;
+                string lang = MicroDisplaySettings.Properties.Settings.Default.Lang.ToUpper();
                 Console.WriteLine("LANG read: " + lang);
-                // Contains is case-sensitive, so a stored value must match an entry exactly.
-                // Anything else falls back to the first entry, EN.
+                // Contains is case-sensitive, so the stored value is upper-cased to match an entry
+                // (the default "ru" is RU). Anything else falls back to the first entry, EN.
                 if (!LangList.Contains(lang)) lang = LangList[0];
                 // Sets the backing field rather than the property, because the property setter
                 // saves the setting and restarts the app.
