@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using InventSerialPorts;
 using MicroDisplayParams;
 using MicroDisplayProtocol;
