@@ -133,7 +133,7 @@ namespace MicroDisplaySettings
             try
             {
                 OpenFileDialog dialog = new OpenFileDialog();
-                dialog.Filter = (MicroDisplaySettings.Properties.Resources.BootloaderPackage + " (*.ibp)|*.ibp|All files (*.*)|*.*");
+                dialog.Filter = MicroDisplaySettings.Properties.Resources.BootloaderPackage + " (*.ibp)|*.ibp|All files (*.*)|*.*";
                 dialog.InitialDirectory = lastDir;
 
                 if (dialog.ShowDialog() == true)
@@ -217,11 +217,11 @@ namespace MicroDisplaySettings
                 PortsListCombo.IsEnabled = true;
             }
 
-            ConnectButton.Content = sp.IsOpen ? (MicroDisplaySettings.Properties.Resources.Disconnect) : (MicroDisplaySettings.Properties.Resources.Connect);
+            ConnectButton.Content = sp.IsOpen ? MicroDisplaySettings.Properties.Resources.Disconnect : MicroDisplaySettings.Properties.Resources.Connect;
             PortsListCombo.IsEnabled = !sp.IsOpen;
             // Load is enabled only while the port is open. Save stays enabled once a read has
             // succeeded.
-            LoadButton.IsEnabled = sp.IsOpen ? true :false;
+            LoadButton.IsEnabled = sp.IsOpen;
         }
 
         private async void LoadButton_Click(object sender, RoutedEventArgs e)
